@@ -30,6 +30,7 @@ namespace OpcXmlDaTagProvider
 				this._rootNode = "";
 
 				this.InitializeComponent();
+				this.buttonOK.Enabled = !disableOk;
 
 				this._config = new OpcXmlDaConfig(configPath, source);
 
