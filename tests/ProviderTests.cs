@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
-using TagSourceLibrary.Data;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
