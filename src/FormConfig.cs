@@ -83,9 +83,10 @@ namespace OpcXmlDaTagProvider
 				this.comboBoxServers.Items.Add(entry);
 			}
 
-			// FindString matches by case-insensitive prefix and returns -1 when nothing matches,
-			// which leaves no selection and _server empty.
-			this.comboBoxServers.SelectedIndex = this.comboBoxServers.FindString(this._config.Server);
+			// A source with no stored server, such as a new one, gets the first server. Otherwise
+			// FindStringExact matches the whole name, ignoring case, and returns -1 when nothing
+			// matches, which leaves no selection and _server empty.
+			this.comboBoxServers.SelectedIndex = this._config.Server == "" ? this.comboBoxServers.FindString("") : this.comboBoxServers.FindStringExact(this._config.Server);
 
 			if(update)
 			{
@@ -297,9 +298,9 @@ namespace OpcXmlDaTagProvider
 			// 
 			this.publishRateField.Location = new System.Drawing.Point(103, 47);
 			this.publishRateField.Maximum = new decimal(new int[] {
-            -1,
-            -1,
-            -1,
+            2147483647,
+            0,
+            0,
             0});
 			this.publishRateField.Name = "publishRateField";
 			this.publishRateField.Size = new System.Drawing.Size(250, 20);

@@ -64,6 +64,8 @@ namespace OpcXmlDaTagProvider
 		{
 			try
 			{
+				this._tags = new List<Tag>();
+
 				if (this._config != null)
 				{
 					StudioOpcXmlDaFactory studioOpcXmlDaFactory = new StudioOpcXmlDaFactory();
@@ -78,8 +80,6 @@ namespace OpcXmlDaTagProvider
 
 					studioOpcXmlDaClientConnection.BrowseItems(this._config.RootNode, this._config.RootNode, ref items);
 
-
-					this._tags = new List<Tag>();
 
 					List<Tuple<String, String, Type, int>> listOfTagsForArrayTreatment =  new List<Tuple<string, string, Type, int>>();
 

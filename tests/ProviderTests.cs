@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using Xunit;
@@ -106,7 +107,14 @@ namespace OpcXmlDaTagProvider.Tests
 				Assert.True(Find<CheckBox>(form, "checkUseArrayIndexInBrowsePath").Checked);
 				Assert.True(Find<Button>(form, "buttonOK").Enabled);
 
-				Find<NumericUpDown>(form, "publishRateField").Value = 250;
+				// A publish rate typed beyond the int range is taken at the next spin and held to the largest int.
+				NumericUpDown publishRate = Find<NumericUpDown>(form, "publishRateField");
+				publishRate.Text = "3000000000";
+				typeof(UpDownBase).GetProperty("UserEdit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(publishRate, true);
+				publishRate.UpButton();
+				Assert.Equal(int.MaxValue, publishRate.Value);
+
+				publishRate.Value = 250;
 				Find<NumericUpDown>(form, "groupSizeField").Value = 7;
 				Find<CheckBox>(form, "checkUseArrayIndexInBrowsePath").Checked = false;
 				Find<Button>(form, "buttonOK").PerformClick();
@@ -230,14 +238,19 @@ namespace OpcXmlDaTagProvider.Tests
 		}
 
 		[Fact]
-		public void TagsOfASourceWhoseServerIsNotListedFail()
+		public void TagsOfASourceWhoseServerIsNotListedAreNone()
 		{
-			TagsSource source = new TagsSource { ConfigPath = Folder("[S]\nOPCServer=/tmp/unlisted.xml\n"), SourceName = "S" };
+			string folder = Folder("[S]\nOPCServer=/tmp/unlisted.xml\n");
+			TagsSource source = new TagsSource { ConfigPath = folder, SourceName = "S" };
 			Assert.NotNull(source.Config);
 
-			Exception exception = Assert.Throws<Exception>(() => source.Tags);
+			Assert.Empty(source.Tags);
 
-			Assert.Equal("Exception in TagsSource::GetTags", exception.Message);
+			// Tags from an earlier read are not returned once the server can't be applied.
+			new OpcXmlDaConfig(folder, "S").Server = Path.Combine(folder, "server.xml");
+			Assert.Equal(5, source.Tags.Length);
+			new OpcXmlDaConfig(folder, "S").Server = "/tmp/unlisted.xml";
+			Assert.Empty(source.Tags);
 		}
 	}
 }
