@@ -86,7 +86,8 @@ namespace OpcXmlDaTagProvider
 			// A source with no stored server, such as a new one, gets the first server. Otherwise
 			// FindStringExact matches the whole name, ignoring case, and returns -1 when nothing
 			// matches, which leaves no selection and _server empty.
-			this.comboBoxServers.SelectedIndex = this._config.Server == "" ? this.comboBoxServers.FindString("") : this.comboBoxServers.FindStringExact(this._config.Server);
+			String server = this._config.Server;
+			this.comboBoxServers.SelectedIndex = server == "" ? this.comboBoxServers.FindString("") : this.comboBoxServers.FindStringExact(server);
 
 			if(update)
 			{
