@@ -81,20 +81,20 @@ namespace OpcXmlDaTagProvider
 					studioOpcXmlDaClientConnection.BrowseItems(this._config.RootNode, this._config.RootNode, ref items);
 
 
-					List<Tuple<String, String, Type, int>> listOfTagsForArrayTreatment =  new List<Tuple<string, string, Type, int>>();
+					List<Tuple<String, String, Type, int>> foldedArrayItems =  new List<Tuple<string, string, Type, int>>();
 
 					foreach (var item in items)
 					{
 						// Elements already folded into an array are skipped, so each array yields
 						// one tag, taken from its first element.
-						if (!listOfTagsForArrayTreatment.Any(x => x.Item1 == item.Item1))
+						if (!foldedArrayItems.Any(x => x.Item1 == item.Item1))
 						{
 							// FindArrays reads _currentItem, so it must be set before FindAll. For
 							// example, A.B[0], A.B[1] and A.B[2] give one tag A.B with Size 3.
-							_currentItem = item.Item1;
+							this._currentItem = item.Item1;
 							List<Tuple<String, String, Type, int>> arrayItems = items.FindAll(FindArrays);
 
-							listOfTagsForArrayTreatment.AddRange(arrayItems);
+							foldedArrayItems.AddRange(arrayItems);
 
 							bool tagIsArray = arrayItems.Count > 0;
 
@@ -183,13 +183,13 @@ namespace OpcXmlDaTagProvider
 			}
 
 			// Remove the index
-			var currentItem = regex.Replace(this._currentItem, "");
+			var currentArray = regex.Replace(this._currentItem, "");
 
 			// Remove index from obj
-			var str = regex.Replace(obj.Item1, "");
+			var objArray = regex.Replace(obj.Item1, "");
 
 			// Is the object from the same array?
-			if (currentItem == str)
+			if (currentArray == objArray)
 			{
 				return true;
 			}
