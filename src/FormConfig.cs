@@ -151,8 +151,7 @@ namespace OpcXmlDaTagProvider
 				String configPath = this._config.ConfigPath;
 				String server = this.comboBoxServers.SelectedItem.ToString();
 
-				StudioOpcXmlDaFactory studioOpcXmlDaFactory = new StudioOpcXmlDaFactory();
-				IStudioOpcClientConnection studioOpcXmlDaClientConnection = studioOpcXmlDaFactory.Create(configPath, server);
+				IStudioOpcClientConnection studioOpcXmlDaClientConnection = new StudioOpcXmlDaFactory().Create(configPath, server);
 
 				if (!studioOpcXmlDaClientConnection.SetConfig(configPath, server, null))
 				{
@@ -183,8 +182,7 @@ namespace OpcXmlDaTagProvider
 		{
 			String configPath = this._config.ConfigPath;
 
-			StudioOpcXmlDaFactory studioOpcXmlDaFactory = new StudioOpcXmlDaFactory();
-			IStudioOpcClientConnection studioOpcXmlDaClientConnection = studioOpcXmlDaFactory.Create(configPath, string.Empty);
+			IStudioOpcClientConnection studioOpcXmlDaClientConnection = new StudioOpcXmlDaFactory().Create(configPath, string.Empty);
 			// After the server is added, the list is reloaded and the selection is reset to the
 			// server stored in the config, not to the new one.
 			studioOpcXmlDaClientConnection.ConfigServer(NativeWindow.FromHandle(this.Handle), configPath, string.Empty);

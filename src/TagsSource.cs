@@ -68,8 +68,7 @@ namespace OpcXmlDaTagProvider
 
 				if (this._config != null)
 				{
-					StudioOpcXmlDaFactory studioOpcXmlDaFactory = new StudioOpcXmlDaFactory();
-					IStudioOpcClientConnection studioOpcXmlDaClientConnection = studioOpcXmlDaFactory.Create(this._config.ConfigPath, this._config.Server);
+					IStudioOpcClientConnection studioOpcXmlDaClientConnection = new StudioOpcXmlDaFactory().Create(this._config.ConfigPath, this._config.Server);
 
 					if (!studioOpcXmlDaClientConnection.SetConfig(this._config.ConfigPath, this._config.Server, null))
 					{
